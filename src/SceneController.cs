@@ -1,0 +1,5 @@
+using UnityEngine;
+
+// GunManager only holds a field of this
+public class SceneController : MonoBehaviour {
+}
