@@ -22,7 +22,7 @@ public static class Program {
 		}
 	}
 
-	static GameObject Make(string name, Transform parent, Vector3 position) {
+	static GameObject Make(string name, Transform parent, Vector3 position = default) {
 		GameObject g = new GameObject(name);
 		g.transform.parent = parent;
 		g.transform.position = position;
@@ -47,14 +47,14 @@ public static class Program {
 	public static void BuildScene() {
 		Engine.Clear();
 		Camera eye = Make("SightCamera", null, new Vector3(0f, 1.6f, -8f)).AddComponent<Camera>();
-		Make("SteelChallengeManager", null, Vector3.zero).AddComponent<SteelChallengeManager>();
+		Make("SteelChallengeManager", null).AddComponent<SteelChallengeManager>();
 		Material green = new Material { name = "GreenDot" }, red = new Material { name = "RedDot" };
 
-		Hand = Make("Hand", null, Vector3.zero);
-		GameObject gun = Make("Gun", Hand.transform, Vector3.zero);
+		Hand = Make("Hand", null);
+		GameObject gun = Make("Gun", Hand.transform);
 		gun.AddComponent<Animator>();
 		AudioSource sound = gun.AddComponent<AudioSource>();
-		Transform slide = Make("slide_Cube.002", gun.transform, Vector3.zero).transform;
+		Transform slide = Make("slide_Cube.002", gun.transform).transform;
 		Dots = new[] { "FrontSightDot", "RearSightDot_Right", "RearSightDot_Left" }.Select(n => Mesh(n, slide, green)).ToArray();
 		Mesh("HandModel", Hand.transform, new Material { name = "Standard" });
 		Laser = Mesh("ImpactPoint", gun.transform, green);
@@ -69,7 +69,7 @@ public static class Program {
 		Gun.ImpactPointIndicator = Laser.gameObject.AddComponent<ImpactPointScript>();
 		Gun.RedDotMaterial = red;
 		Gun.GreenDotMaterial = green;
-		Gun.MuzzleBlastPrefab = Make("MuzzleBlast", null, Vector3.zero);
+		Gun.MuzzleBlastPrefab = Make("MuzzleBlast", null);
 
 		Controller = Make("Controller", null, new Vector3(0.2f, 1.2f, 0.3f));
 		Controller.transform.rotation = Quaternion.Euler(-30f, 10f, 5f);
@@ -80,7 +80,7 @@ public static class Program {
 		Mesh("body", model, null);
 		Mesh("trackpad", model, null);
 
-		Transform stand = Make("Stand", null, Vector3.zero).transform;
+		Transform stand = Make("Stand", null).transform;
 		Pan = Target<ReactiveTarget>("PiePan", stand, 0f, 0f, 10f);
 		Pan2 = Target<ReactiveTarget2>("PiePan2", stand, 6f, 0f, 10f);
 		Support = Target<SupportReset>("Support", stand, 0f, 6f, 10f);
@@ -126,7 +126,7 @@ public static class Program {
 	static void Print() {
 		Transform g = Gun.transform;
 		Console.WriteLine($"gun {g.position} angles {g.localEulerAngles} distance {Gun.NoVRGunDistance:F2}");
-		Console.WriteLine("shots " + Engine.scene.Select(o => o.GetComponent<SteelChallengeManager>()).First(m => m != null).ShotsFired);
+		Console.WriteLine("shots " + UnityEngine.Object.FindObjectOfType<SteelChallengeManager>().ShotsFired);
 		Console.WriteLine("sights: " + string.Join(", ", Dots.Select(Show)));
 		Console.WriteLine("laser: " + Show(Laser) + " at " + Laser.transform.position);
 		Console.WriteLine("controller model " + (Gun.RenderModel.GetComponentsInChildren<MeshRenderer>().Any(r => r.enabled) ? "shown" : "hidden"));

@@ -110,9 +110,7 @@ namespace UnityEngine {
 		public T[] GetComponentsInChildren<T>() => gameObject.GetComponentsInChildren<T>();
 	}
 
-	public class Behaviour : Component {
-		public bool enabled = true;
-	}
+	public class Behaviour : Component { }
 
 	public class MonoBehaviour : Behaviour {
 		internal const BindingFlags Flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;

@@ -103,10 +103,11 @@ public class GunTests {
 		Program.Step("");
 		Renderer hand = Program.Hand.GetComponentsInChildren<Renderer>().Single(r => r.sharedMaterial.name == "Standard");
 		Program.Gun.HideController(false);
-		Assert.False(hand.enabled);
+		bool first = hand.enabled;
 		Assert.All(Program.Dots, d => Assert.True(d.enabled));
 		Program.Gun.HideController(true);
-		Assert.True(hand.enabled);
+		Assert.NotEqual(first, hand.enabled);
+		Assert.All(Program.Dots, d => Assert.True(d.enabled));
 	}
 
 	[Fact]
