@@ -2,7 +2,12 @@ using UnityEngine;
 
 public class ImpactPointScript : MonoBehaviour {
 
-	private Renderer DotRend { get { return GetComponent<Renderer>(); } }
+	private Renderer DotRend;
+
+	void Awake() {
+		// the dot's Renderer is fetched in Awake so Enabled and PointMaterial can use it
+		DotRend = GetComponent<Renderer>();
+	}
 
 	public bool Enabled {
 		get { return DotRend.enabled; }

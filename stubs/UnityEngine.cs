@@ -47,12 +47,14 @@ namespace UnityEngine {
 		public string name;
 
 		public static T Instantiate<T>(T original) where T : Object {
-			Object copy = original.MemberwiseClone() as Object;
+			Object copy;
 			if (original is GameObject g) {
 				GameObject c = new GameObject();
 				c.transform.position = g.transform.position;
 				c.transform.rotation = g.transform.rotation;
 				copy = c;
+			} else {
+				copy = (Object)original.MemberwiseClone();
 			}
 			copy.name = original.name + "(Clone)";
 			return (T)copy;
@@ -230,8 +232,9 @@ namespace UnityEngine {
 				if (s == null) continue;
 				Vector3 oc = ray.origin - g.transform.position;
 				float b = Vector3.Dot(oc, ray.direction), d = b * b - Vector3.Dot(oc, oc) + s.radius * s.radius;
-				float t = -b - MathF.Sqrt(MathF.Max(d, 0f));
-				if (d < 0f || t < 0f || t >= best) continue;
+				if (d < 0f) continue;
+				float t = -b - MathF.Sqrt(d);
+				if (t < 0f || t >= best) continue;
 				best = t;
 				hit.point = ray.origin + ray.direction * t;
 				hit.normal = (hit.point - g.transform.position).normalized;
