@@ -262,7 +262,7 @@ public class GunManager : MonoBehaviour {
 			.GetComponentsInChildren<Renderer> ();
 		for (int i = 0; i < meshRenders.Length; i++) {
 			if (meshRenders [i].material.name == "Standard (Instance)") {
-				meshRenders [i].enabled = bHide;
+				meshRenders [i].enabled = !bHide;
 			}
 		}
 	}

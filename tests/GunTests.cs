@@ -102,12 +102,11 @@ public class GunTests {
 	public void HideControllerSwitchesOnlyStandardMaterials() {
 		Program.Step("");
 		Renderer hand = Program.Hand.GetComponentsInChildren<Renderer>().Single(r => r.sharedMaterial.name == "Standard");
-		Program.Gun.HideController(false);
-		bool first = hand.enabled;
-		Assert.All(Program.Dots, d => Assert.True(d.enabled));
 		Program.Gun.HideController(true);
-		Assert.NotEqual(first, hand.enabled);
+		Assert.False(hand.enabled);
 		Assert.All(Program.Dots, d => Assert.True(d.enabled));
+		Program.Gun.HideController(false);
+		Assert.True(hand.enabled);
 	}
 
 	[Fact]
