@@ -268,7 +268,7 @@ public class GunManager : MonoBehaviour {
 	}
 	
 	/// <summary>
-	/// Returns true when the render model has no mesh renderers.
+	/// Returns true when none of the render model's mesh renderers is enabled.
 	/// </summary>
 	bool ValidateControllerNotVisible() {
 		// true=controller model is NOT visible, false=some component of the controller model IS visible
