@@ -25,7 +25,7 @@ namespace UnityEngine {
 
 		public static void Frame() {
 			Time.time += Time.deltaTime;
-			List<MonoBehaviour> all = scene.ToList().SelectMany(g => g.components.OfType<MonoBehaviour>()).ToList();
+			List<MonoBehaviour> all = scene.SelectMany(g => g.components.OfType<MonoBehaviour>()).ToList();
 			foreach (MonoBehaviour b in all.Where(b => !b.started)) {
 				b.started = true;
 				b.Call("Start");
